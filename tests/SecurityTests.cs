@@ -105,8 +105,9 @@ public sealed class SecurityTests
 
         using (var guarded = IntegrationHost.Build(new()))
         {
-            var error = await Assert.ThrowsAsync<HttpRequestException>(() =>
-                guarded.GetRequiredService<IHttpClientFactory>().CreateClient("integration-webhook").GetAsync(url));
+            var client = guarded.GetRequiredService<IHttpClientFactory>().CreateClient("integration-webhook");
+            client.Timeout = TimeSpan.FromSeconds(5);
+            var error = await Assert.ThrowsAsync<HttpRequestException>(() => client.GetAsync(url));
             Assert.Contains("non-public", error.ToString());
         }
 
