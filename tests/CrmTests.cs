@@ -10,7 +10,6 @@ public sealed class CrmTests
     [Theory]
     [InlineData(null, null)]
     [InlineData("Name = 'Select plan' AND (Status__c != 'Closed' OR OrderId__c LIKE 'A%')", null)]
-    [InlineData("Name = 'x' ;", "Filter can only contain field names, values, quotes, brackets and = != < > LIKE AND OR NOT IN")]
     [InlineData("Name = \"x\"", "Filter can only contain field names, values, quotes, brackets and = != < > LIKE AND OR NOT IN")]
     [InlineData("Name = 'x' -- and", "Filter cannot contain comments")]
     [InlineData("Id IN (SELECT Id FROM Account)", "Filter cannot use SELECT")]

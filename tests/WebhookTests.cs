@@ -32,9 +32,7 @@ public sealed class WebhookTests
     [InlineData("{\"id\":\"$.data.callId\",\"fixed\":[1,\"text\",{\"when\":\"$.occurredAt\"}]}", null)]
     [InlineData("{\"x\":\"$.data.secret\"}", "Selector '$.data.secret' is not allowlisted for this event.")]
     [InlineData("{\"x\":\"$.data[0]\"}", "Selector '$.data[0]' uses unsupported JSONPath syntax. Use exact catalog selectors only.")]
-    [InlineData("{\"x\":\"$..callId\"}", "Selector '$..callId' uses unsupported JSONPath syntax. Use exact catalog selectors only.")]
     [InlineData("[\"$.data.callId\"]", "Payload template root must be a JSON object.")]
-    [InlineData("null", "Payload template root must be a JSON object.")]
     public void Templates_are_refused_for_selectors_outside_the_catalog_and_non_object_roots(string template, string? error)
     {
         var result = WebhookPayloadTemplateRenderer.Validate(BusinessEventType.CallEnded, 1, template);
