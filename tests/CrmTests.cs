@@ -1,3 +1,4 @@
+using System.Globalization;
 using CYVITIX.Integration.Core.Crm;
 using CYVITIX.Integration.Core.Enums;
 using CYVITIX.Integration.Core.Preferences;
@@ -29,6 +30,20 @@ public sealed class CrmTests
         Assert.Equal("Filter is too long (max 500 characters)", SoqlFilterValidator.Validate(new string('a', 501)));
     }
 
+    [Fact]
+    public void Soql_keywords_are_refused_whatever_the_current_culture()
+    {
+        InCulture("tr-TR", () => Assert.Equal("Filter cannot use LIMIT", SoqlFilterValidator.Validate("Name = 'x' limit 1")));
+    }
+
+    private static void InCulture(string name, Action action)
+    {
+        var culture = CultureInfo.CurrentCulture;
+        CultureInfo.CurrentCulture = new CultureInfo(name);
+        try { action(); }
+        finally { CultureInfo.CurrentCulture = culture; }
+    }
+
     private static CallPayload Call(string? direction = "IncomingCall", string? disposition = "answered", int? duration = 125) => new()
     {
         CallId = "call-1", Direction = direction, Disposition = disposition, DurationSeconds = duration,
@@ -52,8 +67,11 @@ public sealed class CrmTests
         Assert.Equal((null, "+441"), (CrmSourceFields.Resolve("call.direction", unknown), CrmSourceFields.Resolve("call.customerphone", unknown)));
 
         Assert.Equal(125, CrmSourceFields.Resolve("call.durationseconds", inbound));
-        Assert.Equal("2026-12-01", CrmSourceFields.Resolve("call.startedat", inbound));
-        Assert.Equal("2026-12-01T01:15:00Z", CrmSourceFields.Resolve("call.startedatdatetime", inbound));
+        InCulture("th-TH", () =>
+        {
+            Assert.Equal("2026-12-01", CrmSourceFields.Resolve("call.startedat", inbound));
+            Assert.Equal("2026-12-01T01:15:00Z", CrmSourceFields.Resolve("call.startedatdatetime", inbound));
+        });
         Assert.Null(CrmSourceFields.Resolve("call.endedatdatetime", inbound));
         Assert.Equal("Jane Caller", CrmSourceFields.Resolve("call.contactname", inbound));
         Assert.Null(CrmSourceFields.Resolve("call.unknown", inbound));

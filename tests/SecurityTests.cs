@@ -137,10 +137,12 @@ public sealed class SecurityTests
         Assert.True(Pkce.IsValidVerifier(Pkce.CreateVerifier(43)));
         Assert.False(Pkce.IsValidVerifier(new string('a', 42)));
         Assert.False(Pkce.IsValidVerifier(new string('a', 42) + "+"));
+        Assert.False(Pkce.IsValidVerifier(new string('a', 43) + "\n"));
         Assert.Throws<ArgumentException>(() => Pkce.CreateS256Challenge(new string('a', 129)));
         Assert.True(Pkce.IsValidChallenge(new string('-', 128)));
         Assert.False(Pkce.IsValidChallenge(new string('a', 42)));
         Assert.False(Pkce.IsValidChallenge(new string('a', 42) + "="));
+        Assert.False(Pkce.IsValidChallenge(new string('a', 43) + "\n"));
         Assert.False(Pkce.VerifyS256(new string('a', 43), new string('a', 42) + "."));
     }
 

@@ -47,6 +47,7 @@ public sealed class WebhookTests
         Assert.Equal("Payload template exceeds 16384 characters.", Error("{\"x\":\"" + new string('a', 16380) + "\"}"));
         Assert.Equal("Unsupported event version 2 for CallEnded.", Error("{}", version: 2));
         Assert.StartsWith("Payload template is not valid JSON: ", Error("{\"x\":"));
+        Assert.StartsWith("Payload template is not valid JSON: ", Error("{\"x\":\"$.eventId\",\"x\":\"$.tenantId\"}"));
         string Nested(int depth) => string.Concat(Enumerable.Repeat("{\"a\":", depth)) + "1" + new string('}', depth);
         Assert.Equal("", Error(Nested(8)));
         Assert.Equal("Payload template exceeds max depth of 8.", Error(Nested(9)));

@@ -1,3 +1,4 @@
+using System.Globalization;
 using CYVITIX.Services.Messaging.Integration;
 
 namespace CYVITIX.Integration.Core.Crm;
@@ -97,10 +98,10 @@ public static class CrmSourceFields
             "call.status" or "call.disposition" => payload.Disposition,
             "call.callstatus" => ToPackageCallStatus(payload),
             "call.durationseconds" => payload.DurationSeconds,
-            "call.startedat" => payload.StartedAt?.UtcDateTime.ToString("yyyy-MM-dd"),
-            "call.endedat" => payload.EndedAt?.UtcDateTime.ToString("yyyy-MM-dd"),
-            "call.startedatdatetime" => payload.StartedAt?.UtcDateTime.ToString("yyyy-MM-ddTHH:mm:ssZ"),
-            "call.endedatdatetime" => payload.EndedAt?.UtcDateTime.ToString("yyyy-MM-ddTHH:mm:ssZ"),
+            "call.startedat" => payload.StartedAt?.UtcDateTime.ToString("yyyy-MM-dd", CultureInfo.InvariantCulture),
+            "call.endedat" => payload.EndedAt?.UtcDateTime.ToString("yyyy-MM-dd", CultureInfo.InvariantCulture),
+            "call.startedatdatetime" => payload.StartedAt?.UtcDateTime.ToString("yyyy-MM-ddTHH:mm:ssZ", CultureInfo.InvariantCulture),
+            "call.endedatdatetime" => payload.EndedAt?.UtcDateTime.ToString("yyyy-MM-ddTHH:mm:ssZ", CultureInfo.InvariantCulture),
             "call.customerphone" => direction == CallDirections.Outbound ? payload.ToNumber : payload.FromNumber,
             "call.agentphone" => direction == CallDirections.Outbound ? payload.FromNumber : payload.ToNumber,
             "call.fromnumber" => payload.FromNumber,

@@ -58,7 +58,7 @@ public static class SoqlFilterValidator
         {
             // Builds a fresh pattern per keyword per call. Keywords are fixed letters, so nothing
             // in them needs escaping.
-            if (Regex.IsMatch(withoutLiterals, $@"\b{keyword}\b", RegexOptions.IgnoreCase))
+            if (Regex.IsMatch(withoutLiterals, $@"\b{keyword}\b", RegexOptions.IgnoreCase | RegexOptions.CultureInvariant))
                 return $"Filter cannot use {keyword}";
         }
 

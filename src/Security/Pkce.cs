@@ -15,7 +15,7 @@ public static class Pkce
 
     // RFC 7636 §4.1: the code verifier is a high-entropy 43–128 character string from
     // the unreserved URI charset.
-    private static readonly Regex VerifierCharset = new("^[A-Za-z0-9\\-._~]{43,128}$", RegexOptions.Compiled);
+    private static readonly Regex VerifierCharset = new("^[A-Za-z0-9\\-._~]{43,128}\\z", RegexOptions.Compiled);
 
     /// <summary>
     /// Generates a verifier and S256 challenge pair per RFC 7636.
@@ -78,7 +78,7 @@ public static class Pkce
             return false;
         }
 
-        return Regex.IsMatch(codeChallenge, "^[A-Za-z0-9\\-_]+$");
+        return Regex.IsMatch(codeChallenge, "^[A-Za-z0-9\\-_]+\\z");
     }
 
     /// <summary>Constant-time verification that <paramref name="codeChallenge"/> is S256 over the verifier.</summary>

@@ -46,7 +46,7 @@ public static class WebhookPayloadTemplateRenderer
 		JsonNode root;
 		try
 		{
-			root = JsonNode.Parse(templateJson);
+			root = JsonNode.Parse(templateJson, documentOptions: new JsonDocumentOptions { AllowDuplicateProperties = false });
 		}
 		catch (JsonException ex)
 		{
