@@ -156,7 +156,7 @@ public static class CrmSourceFields
     {
         // A null disposition is treated as empty, so it returns null below rather than falling
         // through to "Completed".
-        var raw = (payload.Disposition?.Trim().ToLowerInvariant() ?? string.Empty);
+        var raw = payload.Disposition?.Trim().ToLowerInvariant() ?? string.Empty;
         if (raw.Length == 0) return null;
 
         // Order matters: the first substring hit wins, so "failed-busy" gives "Busy" because busy

@@ -22,7 +22,7 @@ public sealed class IntegrationDbContextFactory : IDesignTimeDbContextFactory<In
             {
                 // Keeps the migrations history table in the integration schema, so these
                 // migrations are tracked apart from any other context sharing the database.
-                npgsql.MigrationsHistoryTable("__EFMigrationsHistory", "integration");
+                npgsql.MigrationsHistoryTable("__EFMigrationsHistory", IntegrationDbContext.SchemaName);
                 npgsql.MigrationsAssembly(typeof(IntegrationDbContext).Assembly.GetName().Name);
             })
             .Options;

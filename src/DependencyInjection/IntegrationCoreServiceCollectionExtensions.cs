@@ -18,7 +18,7 @@ public static class IntegrationCoreServiceCollectionExtensions
 {
     public static IServiceCollection AddIntegrationCore(this IServiceCollection services, IConfiguration configuration)
     {
-        services.Configure<IntegrationOAuthOptions>(configuration.GetSection("IntegrationOAuth"));
+        services.Configure<IntegrationOAuthOptions>(configuration.GetSection(IntegrationOAuthOptions.SectionName));
         services.AddSecretFieldEncryption(configuration);
         services.AddDbContext<IntegrationDbContext>(options =>
         {
@@ -30,7 +30,7 @@ public static class IntegrationCoreServiceCollectionExtensions
 
             options.UseNpgsql(connectionString, npgsql =>
             {
-                npgsql.MigrationsHistoryTable("__EFMigrationsHistory", "integration");
+                npgsql.MigrationsHistoryTable("__EFMigrationsHistory", IntegrationDbContext.SchemaName);
                 npgsql.MigrationsAssembly(typeof(IntegrationDbContext).Assembly.GetName().Name);
             });
         }, ServiceLifetime.Scoped, ServiceLifetime.Scoped);
@@ -39,7 +39,7 @@ public static class IntegrationCoreServiceCollectionExtensions
         services.AddScoped<IIntegrationRouteCacheWriter, IntegrationRouteCacheWriter>();
         services.AddIntegrationEventPublisher();
         services.AddHttpClient("integration-oauth");
-        var allowPrivateTargets = configuration.GetValue<bool>("IntegrationOutbound:AllowPrivateNetworkTargets");
+        var allowPrivateTargets = configuration.GetValue<bool>(OutboundUrlPolicy.AllowPrivateTargetsConfigKey);
         // The guard is built once per handler, with the flag read at registration; later
         // configuration changes have no effect.
         services.AddHttpClient("integration-webhook").ConfigurePrimaryHttpMessageHandler(() => OutboundUrlPolicy.CreateGuardedHandler(allowPrivateTargets));

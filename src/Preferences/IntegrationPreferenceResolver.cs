@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using CYVITIX.Integration.Core.Crm;
+using CYVITIX.Integration.Core.Enums;
 using CYVITIX.Services.Messaging.Integration;
 
 namespace CYVITIX.Integration.Core.Preferences;
@@ -19,35 +20,35 @@ public static class IntegrationPreferenceResolver
         new Dictionary<string, string>(System.StringComparer.OrdinalIgnoreCase)
         {
             // Call sync scope (default: inbound + outbound only).
-            ["SyncInboundCalls"] = "true",
-            ["SyncOutboundCalls"] = "true",
-            ["SyncMissedCalls"] = "false",
-            ["SyncVoicemail"] = "false",
+            [IntegrationPreferenceKeys.SyncInboundCalls] = "true",
+            [IntegrationPreferenceKeys.SyncOutboundCalls] = "true",
+            [IntegrationPreferenceKeys.SyncMissedCalls] = "false",
+            [IntegrationPreferenceKeys.SyncVoicemail] = "false",
 
             // Exclusion filters (ids separated by comma, semicolon or newline).
-            ["ExcludedUserIds"] = "",
-            ["ExcludedTeamIds"] = "",
-            ["ExcludedQueueIds"] = "",
-            ["ExcludedRingGroupIds"] = "",
+            [IntegrationPreferenceKeys.ExcludedUserIds] = "",
+            [IntegrationPreferenceKeys.ExcludedTeamIds] = "",
+            [IntegrationPreferenceKeys.ExcludedQueueIds] = "",
+            [IntegrationPreferenceKeys.ExcludedRingGroupIds] = "",
 
             // Logical object selection (resolved per provider).
-            ["CallActivityObject"] = "Activity",
-            ["ContactObject"] = "Contact",
-            ["CompanyObject"] = "Company",
-            ["OpportunityObject"] = "Opportunity",
+            [IntegrationPreferenceKeys.CallActivityObject] = LogicalRemoteObjects.Activity,
+            [IntegrationPreferenceKeys.ContactObject] = LogicalRemoteObjects.Contact,
+            [IntegrationPreferenceKeys.CompanyObject] = LogicalRemoteObjects.Company,
+            [IntegrationPreferenceKeys.OpportunityObject] = LogicalRemoteObjects.Opportunity,
 
             // Contact resolution.
-            ["AutoCreateContact"] = "false",
-            ["AutoCreateCompany"] = "false",
+            [IntegrationPreferenceKeys.AutoCreateContact] = "false",
+            [IntegrationPreferenceKeys.AutoCreateCompany] = "false",
 
             // Payload enrichment.
-            ["SyncRecording"] = "false",
-            ["SyncTranscript"] = "false",
-            ["SyncAISummary"] = "true",
-            ["SyncBookmark"] = "true",
-            ["SyncNotes"] = "true",
-            ["SyncTags"] = "false",
-            ["SyncSMS"] = "false",
+            [IntegrationPreferenceKeys.SyncRecording] = "false",
+            [IntegrationPreferenceKeys.SyncTranscript] = "false",
+            [IntegrationPreferenceKeys.SyncAISummary] = "true",
+            [IntegrationPreferenceKeys.SyncBookmark] = "true",
+            [IntegrationPreferenceKeys.SyncNotes] = "true",
+            [IntegrationPreferenceKeys.SyncTags] = "false",
+            [IntegrationPreferenceKeys.SyncSMS] = "false",
         };
 
     // -----------------------------------------------------------------
@@ -98,16 +99,16 @@ public static class IntegrationPreferenceResolver
 
     public static string? GetExclusionReason(IReadOnlyDictionary<string, string> preferences, CallPayload payload)
     {
-        if (InList(preferences, "ExcludedUserIds", payload.UserId))
+        if (InList(preferences, IntegrationPreferenceKeys.ExcludedUserIds, payload.UserId))
         {
             return "Call skipped: agent is excluded from sync";
         }
 
         // A team matches on the owning team, the team the call was transferred to, or the routing
         // target when the call was routed to a team.
-        if (InList(preferences, "ExcludedTeamIds", payload.TeamId) ||
-            InList(preferences, "ExcludedTeamIds", payload.TransferredToTeamId) ||
-            (IsRoutingType(payload, "Team") && InList(preferences, "ExcludedTeamIds", payload.RoutingTargetId)))
+        if (InList(preferences, IntegrationPreferenceKeys.ExcludedTeamIds, payload.TeamId) ||
+            InList(preferences, IntegrationPreferenceKeys.ExcludedTeamIds, payload.TransferredToTeamId) ||
+            (IsRoutingType(payload, "Team") && InList(preferences, IntegrationPreferenceKeys.ExcludedTeamIds, payload.RoutingTargetId)))
         {
             return "Call skipped: team is excluded from sync";
         }
@@ -115,12 +116,12 @@ public static class IntegrationPreferenceResolver
         // The routing target id is compared against a list only when its routing type matches that
         // list. A queue id that also appears in ExcludedRingGroupIds does not exclude a
         // queue-routed call.
-        if (IsRoutingType(payload, "Queue") && InList(preferences, "ExcludedQueueIds", payload.RoutingTargetId))
+        if (IsRoutingType(payload, "Queue") && InList(preferences, IntegrationPreferenceKeys.ExcludedQueueIds, payload.RoutingTargetId))
         {
             return "Call skipped: queue is excluded from sync";
         }
 
-        if (IsRoutingType(payload, "RingGroup") && InList(preferences, "ExcludedRingGroupIds", payload.RoutingTargetId))
+        if (IsRoutingType(payload, "RingGroup") && InList(preferences, IntegrationPreferenceKeys.ExcludedRingGroupIds, payload.RoutingTargetId))
         {
             return "Call skipped: ring group is excluded from sync";
         }
@@ -169,36 +170,36 @@ public static class IntegrationPreferenceResolver
         // Direction is compared to exactly "Inbound" or "Outbound" after normalising. A null
         // result falls to the unknown-direction rule.
         var direction = CallDirections.Normalise(payload.Direction) ?? string.Empty;
-        var disposition = (payload.Disposition?.Trim() ?? string.Empty);
+        var disposition = payload.Disposition?.Trim() ?? string.Empty;
         var isMissed = IsMissedCall(payload);
         var isVoicemail = disposition.Contains("voicemail", System.StringComparison.OrdinalIgnoreCase);
 
         // Voicemail and missed overrides run first because they can fire on inbound or outbound legs.
         if (isVoicemail)
         {
-            return IsEnabled(preferences, "SyncVoicemail", defaultValue: false);
+            return IsEnabled(preferences, IntegrationPreferenceKeys.SyncVoicemail, defaultValue: false);
         }
 
         // Missed includes zero-duration calls, so a 0-second inbound call follows SyncMissedCalls
         // rather than SyncInboundCalls.
         if (isMissed)
         {
-            return IsEnabled(preferences, "SyncMissedCalls", defaultValue: false);
+            return IsEnabled(preferences, IntegrationPreferenceKeys.SyncMissedCalls, defaultValue: false);
         }
 
-        if (direction == "Inbound")
+        if (direction == CallDirections.Inbound)
         {
-            return IsEnabled(preferences, "SyncInboundCalls", defaultValue: true);
+            return IsEnabled(preferences, IntegrationPreferenceKeys.SyncInboundCalls, defaultValue: true);
         }
 
-        if (direction == "Outbound")
+        if (direction == CallDirections.Outbound)
         {
-            return IsEnabled(preferences, "SyncOutboundCalls", defaultValue: true);
+            return IsEnabled(preferences, IntegrationPreferenceKeys.SyncOutboundCalls, defaultValue: true);
         }
 
         // Unknown direction: permit unless both are disabled.
-        return IsEnabled(preferences, "SyncInboundCalls", defaultValue: true)
-            || IsEnabled(preferences, "SyncOutboundCalls", defaultValue: true);
+        return IsEnabled(preferences, IntegrationPreferenceKeys.SyncInboundCalls, defaultValue: true)
+            || IsEnabled(preferences, IntegrationPreferenceKeys.SyncOutboundCalls, defaultValue: true);
     }
 
     // -----------------------------------------------------------------
@@ -206,16 +207,16 @@ public static class IntegrationPreferenceResolver
     // -----------------------------------------------------------------
 
     public static string ResolveCallActivityObject(string integrationCode, IReadOnlyDictionary<string, string> preferences) =>
-        ResolveObject(integrationCode, preferences, "CallActivityObject", "Activity", d => d.CallActivity);
+        ResolveObject(integrationCode, preferences, IntegrationPreferenceKeys.CallActivityObject, LogicalRemoteObjects.Activity, d => d.CallActivity);
 
     public static string ResolveContactObject(string integrationCode, IReadOnlyDictionary<string, string> preferences) =>
-        ResolveObject(integrationCode, preferences, "ContactObject", "Contact", d => d.Contact);
+        ResolveObject(integrationCode, preferences, IntegrationPreferenceKeys.ContactObject, LogicalRemoteObjects.Contact, d => d.Contact);
 
     public static string ResolveCompanyObject(string integrationCode, IReadOnlyDictionary<string, string> preferences) =>
-        ResolveObject(integrationCode, preferences, "CompanyObject", "Company", d => d.Company);
+        ResolveObject(integrationCode, preferences, IntegrationPreferenceKeys.CompanyObject, LogicalRemoteObjects.Company, d => d.Company);
 
     public static string ResolveOpportunityObject(string integrationCode, IReadOnlyDictionary<string, string> preferences) =>
-        ResolveObject(integrationCode, preferences, "OpportunityObject", "Opportunity", d => d.Opportunity);
+        ResolveObject(integrationCode, preferences, IntegrationPreferenceKeys.OpportunityObject, LogicalRemoteObjects.Opportunity, d => d.Opportunity);
 
     /// <summary>
     /// The tenant value (trimmed) is used, or the logical fallback when it is missing or blank, and
@@ -242,27 +243,27 @@ public static class IntegrationPreferenceResolver
     {
         // Logical names match case-insensitively. Any other value is taken as a native object name
         // and returned as typed.
-        if (preferred.Equals("Activity", System.StringComparison.OrdinalIgnoreCase))
+        if (preferred.Equals(LogicalRemoteObjects.Activity, System.StringComparison.OrdinalIgnoreCase))
         {
             return defaults.CallActivity;
         }
 
-        if (preferred.Equals("Contact", System.StringComparison.OrdinalIgnoreCase))
+        if (preferred.Equals(LogicalRemoteObjects.Contact, System.StringComparison.OrdinalIgnoreCase))
         {
             return defaults.Contact;
         }
 
-        if (preferred.Equals("Lead", System.StringComparison.OrdinalIgnoreCase))
+        if (preferred.Equals(LogicalRemoteObjects.Lead, System.StringComparison.OrdinalIgnoreCase))
         {
             return defaults.Lead;
         }
 
-        if (preferred.Equals("Company", System.StringComparison.OrdinalIgnoreCase))
+        if (preferred.Equals(LogicalRemoteObjects.Company, System.StringComparison.OrdinalIgnoreCase))
         {
             return defaults.Company;
         }
 
-        if (preferred.Equals("Opportunity", System.StringComparison.OrdinalIgnoreCase))
+        if (preferred.Equals(LogicalRemoteObjects.Opportunity, System.StringComparison.OrdinalIgnoreCase))
         {
             return defaults.Opportunity;
         }
@@ -286,19 +287,19 @@ public static class IntegrationPreferenceResolver
     /// </summary>
     private static readonly Dictionary<string, ProviderObjectDefaults> DefaultsByCode = new(System.StringComparer.OrdinalIgnoreCase)
     {
-        ["salesforce"] = new ProviderObjectDefaults(
+        [IntegrationCodes.Salesforce] = new ProviderObjectDefaults(
             CallActivity: "Task",
             Contact: "Contact",
             Company: "Account",
             Opportunity: "Opportunity",
             Lead: "Lead"),
-        ["hubspot"] = new ProviderObjectDefaults(
+        [IntegrationCodes.HubSpot] = new ProviderObjectDefaults(
             CallActivity: "calls",
             Contact: "contacts",
             Company: "companies",
             Opportunity: "deals",
             Lead: "contacts"),
-        ["generic-webhook"] = new ProviderObjectDefaults(
+        [IntegrationCodes.GenericWebhook] = new ProviderObjectDefaults(
             CallActivity: "CallEvent",
             Contact: "Contact",
             Company: "Company",
@@ -309,7 +310,7 @@ public static class IntegrationPreferenceResolver
     private static ProviderObjectDefaults GetDefaults(string integrationCode) =>
         DefaultsByCode.TryGetValue(integrationCode, out var defaults)
             ? defaults
-            : new ProviderObjectDefaults("Activity", "Contact", "Company", "Opportunity", "Lead"); // unknown provider: logical names as-is
+            : new ProviderObjectDefaults(LogicalRemoteObjects.Activity, LogicalRemoteObjects.Contact, LogicalRemoteObjects.Company, LogicalRemoteObjects.Opportunity, LogicalRemoteObjects.Lead); // unknown provider: logical names as-is
 
     // -----------------------------------------------------------------
     // Missed call heuristics.

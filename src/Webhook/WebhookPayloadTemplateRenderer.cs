@@ -35,9 +35,9 @@ public static class WebhookPayloadTemplateRenderer
 		}
 		// The length check comes before parsing so an oversized template is rejected without
 		// building a node tree.
-		if (templateJson.Length > 16384)
+		if (templateJson.Length > MaxTemplateChars)
 		{
-			return WebhookPayloadTemplateValidationResult.Fail($"Payload template exceeds {16384} characters.");
+			return WebhookPayloadTemplateValidationResult.Fail($"Payload template exceeds {MaxTemplateChars} characters.");
 		}
 		if (!WebhookEventPayloadCatalog.TryGet(eventType, version, out var entry))
 		{
@@ -125,14 +125,14 @@ public static class WebhookPayloadTemplateRenderer
 		// Every non-null node counts, including containers, so {"a":"$.eventId"} uses 2 of the
 		// 200.
 		nodeCount++;
-		if (nodeCount > 200)
+		if (nodeCount > MaxNodes)
 		{
-			throw new InvalidOperationException($"Payload template exceeds {200} nodes.");
+			throw new InvalidOperationException($"Payload template exceeds {MaxNodes} nodes.");
 		}
 		// Depth counts from the root at 0, so values nested up to 8 levels below it pass.
-		if (depth > 8)
+		if (depth > MaxDepth)
 		{
-			throw new InvalidOperationException($"Payload template exceeds max depth of {8}.");
+			throw new InvalidOperationException($"Payload template exceeds max depth of {MaxDepth}.");
 		}
 		switch (node)
 		{
