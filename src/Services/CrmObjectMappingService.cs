@@ -17,11 +17,11 @@ public sealed class CrmObjectMappingService : ICrmObjectMappingService
 		_db = db;
 	}
 
-	public async Task UpsertAsync(string tenantCode, Guid tenantIntegrationId, string integrationCode, string localEntityType, string localEntityId, string remoteObjectType, string remoteObjectId, string? remoteParentId = null, string? metadataJson = null, CancellationToken cancellationToken = default(CancellationToken))
+	public async Task UpsertAsync(string tenantCode, Guid tenantIntegrationId, string integrationCode, string localEntityType, string localEntityId, string remoteObjectType, string remoteObjectId, string? remoteParentId = null, string? metadataJson = null, CancellationToken cancellationToken = default)
 	{
 		// The lookup uses the same four fields as FindAsync, so each combination keeps a single
 		// row through this method.
-		CrmObjectMapping entity = await _db.CrmObjectMappings.FirstOrDefaultAsync((CrmObjectMapping x) => x.TenantIntegrationId == tenantIntegrationId && x.LocalEntityType == localEntityType && x.LocalEntityId == localEntityId && x.RemoteObjectType == remoteObjectType, cancellationToken).ConfigureAwait(continueOnCapturedContext: false);
+		CrmObjectMapping entity = await _db.CrmObjectMappings.FirstOrDefaultAsync(x => x.TenantIntegrationId == tenantIntegrationId && x.LocalEntityType == localEntityType && x.LocalEntityId == localEntityId && x.RemoteObjectType == remoteObjectType, cancellationToken).ConfigureAwait(false);
 		if (entity == null)
 		{
 			_db.CrmObjectMappings.Add(new CrmObjectMapping
@@ -51,20 +51,20 @@ public sealed class CrmObjectMappingService : ICrmObjectMappingService
 		}
 		// Two concurrent calls can both miss the lookup and both insert; whether that fails
 		// depends on the database constraints.
-		await _db.SaveChangesAsync(cancellationToken).ConfigureAwait(continueOnCapturedContext: false);
+		await _db.SaveChangesAsync(cancellationToken).ConfigureAwait(false);
 	}
 
-	public Task<CrmObjectMapping?> FindAsync(Guid tenantIntegrationId, string localEntityType, string localEntityId, string remoteObjectType, CancellationToken cancellationToken = default(CancellationToken))
+	public Task<CrmObjectMapping?> FindAsync(Guid tenantIntegrationId, string localEntityType, string localEntityId, string remoteObjectType, CancellationToken cancellationToken = default)
 	{
-		return _db.CrmObjectMappings.FirstOrDefaultAsync((CrmObjectMapping x) => x.TenantIntegrationId == tenantIntegrationId && x.LocalEntityType == localEntityType && x.LocalEntityId == localEntityId && x.RemoteObjectType == remoteObjectType, cancellationToken);
+		return _db.CrmObjectMappings.FirstOrDefaultAsync(x => x.TenantIntegrationId == tenantIntegrationId && x.LocalEntityType == localEntityType && x.LocalEntityId == localEntityId && x.RemoteObjectType == remoteObjectType, cancellationToken);
 	}
 
 	/// <summary>
 	/// Unlike FindAsync this filters by tenant code, not integration, and returns rows across every
 	/// integration and remote type.
 	/// </summary>
-	public async Task<IReadOnlyList<CrmObjectMapping>> ListForLocalEntityAsync(string tenantCode, string localEntityType, string localEntityId, CancellationToken cancellationToken = default(CancellationToken))
+	public async Task<IReadOnlyList<CrmObjectMapping>> ListForLocalEntityAsync(string tenantCode, string localEntityType, string localEntityId, CancellationToken cancellationToken = default)
 	{
-		return await _db.CrmObjectMappings.AsNoTracking().Where((CrmObjectMapping x) => x.TenantCode == tenantCode && x.LocalEntityType == localEntityType && x.LocalEntityId == localEntityId).ToListAsync(cancellationToken).ConfigureAwait(continueOnCapturedContext: false);
+		return await _db.CrmObjectMappings.AsNoTracking().Where(x => x.TenantCode == tenantCode && x.LocalEntityType == localEntityType && x.LocalEntityId == localEntityId).ToListAsync(cancellationToken).ConfigureAwait(false);
 	}
 }

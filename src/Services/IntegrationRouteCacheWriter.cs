@@ -32,7 +32,7 @@ public sealed class IntegrationRouteCacheWriter : IIntegrationRouteCacheWriter
 		_logger = logger;
 	}
 
-	public async Task RefreshTenantAsync(string tenantCode, CancellationToken cancellationToken = default(CancellationToken))
+	public async Task RefreshTenantAsync(string tenantCode, CancellationToken cancellationToken = default)
 	{
 		if (string.IsNullOrWhiteSpace(tenantCode))
 		{
@@ -42,11 +42,11 @@ public sealed class IntegrationRouteCacheWriter : IIntegrationRouteCacheWriter
 		{
 			// These filters repeat the system and enabled checks done by
 			// IntegrationRouteResolver.Routes.
-			List<TenantIntegration> connections = await _db.TenantIntegrations.AsNoTracking().Include((TenantIntegration x) => x.IntegrationDefinition).Include((TenantIntegration x) => x.EventSubscriptions)
-				.Where((TenantIntegration x) => !x.IsSystem && x.Enabled && x.TenantCode == tenantCode)
+			List<TenantIntegration> connections = await _db.TenantIntegrations.AsNoTracking().Include(x => x.IntegrationDefinition).Include(x => x.EventSubscriptions)
+				.Where(x => !x.IsSystem && x.Enabled && x.TenantCode == tenantCode)
 				.ToListAsync(cancellationToken)
-				.ConfigureAwait(continueOnCapturedContext: false);
-			await WriteAsync(tenantCode, connections, cancellationToken).ConfigureAwait(continueOnCapturedContext: false);
+				.ConfigureAwait(false);
+			await WriteAsync(tenantCode, connections, cancellationToken).ConfigureAwait(false);
 		}
 		catch (Exception ex)
 		{
@@ -54,19 +54,19 @@ public sealed class IntegrationRouteCacheWriter : IIntegrationRouteCacheWriter
 		}
 	}
 
-	public async Task RefreshConnectionAsync(Guid connectionId, CancellationToken cancellationToken = default(CancellationToken))
+	public async Task RefreshConnectionAsync(Guid connectionId, CancellationToken cancellationToken = default)
 	{
 		try
 		{
-			string tenantCode = await _db.TenantIntegrations.AsNoTracking().Where((TenantIntegration x) => x.Id == connectionId).Select((TenantIntegration x) => x.TenantCode)
+			string tenantCode = await _db.TenantIntegrations.AsNoTracking().Where(x => x.Id == connectionId).Select(x => x.TenantCode)
 				.FirstOrDefaultAsync(cancellationToken)
-				.ConfigureAwait(continueOnCapturedContext: false);
+				.ConfigureAwait(false);
 			// An unknown connection id leaves the cache untouched.
 			if (tenantCode == null)
 			{
 				return;
 			}
-			await RefreshTenantAsync(tenantCode, cancellationToken).ConfigureAwait(continueOnCapturedContext: false);
+			await RefreshTenantAsync(tenantCode, cancellationToken).ConfigureAwait(false);
 		}
 		catch (Exception ex)
 		{
@@ -74,7 +74,7 @@ public sealed class IntegrationRouteCacheWriter : IIntegrationRouteCacheWriter
 		}
 	}
 
-	public async Task WriteAsync(string tenantCode, IEnumerable<TenantIntegration> connections, CancellationToken cancellationToken = default(CancellationToken))
+	public async Task WriteAsync(string tenantCode, IEnumerable<TenantIntegration> connections, CancellationToken cancellationToken = default)
 	{
 		if (string.IsNullOrWhiteSpace(tenantCode))
 		{
@@ -95,12 +95,12 @@ public sealed class IntegrationRouteCacheWriter : IIntegrationRouteCacheWriter
 			string key = IntegrationRouteCacheKeys.ForTenant(tenantCode);
 			// Delete, add and expire run as one transaction, so readers never see a half-built set
 			// or a key without TTL.
-			ITransaction tx = db.CreateTransaction(null);
+			ITransaction tx = db.CreateTransaction();
 			// The queued task results are discarded; only ExecuteAsync is awaited.
 			_ = tx.KeyDeleteAsync(key);
 			_ = tx.SetAddAsync(key, members.ToArray());
 			_ = tx.KeyExpireAsync(key, IntegrationRouteCacheKeys.Ttl);
-			await tx.ExecuteAsync().ConfigureAwait(continueOnCapturedContext: false);
+			await tx.ExecuteAsync().ConfigureAwait(false);
 			// The count subtracts one for the marker member.
 			_logger.LogDebug("Refreshed integration route cache for tenant {Tenant} with {RouteCount} event types", tenantCode, members.Count - 1);
 		}

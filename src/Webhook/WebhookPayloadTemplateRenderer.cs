@@ -58,15 +58,15 @@ public static class WebhookPayloadTemplateRenderer
 		{
 			return WebhookPayloadTemplateValidationResult.Fail("Payload template root must be a JSON object.");
 		}
-		HashSet<string> allowedSelectors = entry.Fields.Select((WebhookPayloadField f) => f.Selector).ToHashSet(StringComparer.Ordinal);
+		HashSet<string> allowedSelectors = entry.Fields.Select(f => f.Selector).ToHashSet(StringComparer.Ordinal);
 		int nodeCount = 0;
 		try
 		{
 			ValidateNode(root, allowedSelectors, 0, ref nodeCount);
 		}
-		catch (InvalidOperationException ex2)
+		catch (InvalidOperationException ex)
 		{
-			return WebhookPayloadTemplateValidationResult.Fail(ex2.Message);
+			return WebhookPayloadTemplateValidationResult.Fail(ex.Message);
 		}
 		return WebhookPayloadTemplateValidationResult.Ok();
 	}
@@ -81,7 +81,7 @@ public static class WebhookPayloadTemplateRenderer
 		{
 			throw new InvalidOperationException("Payload template root must be a JSON object.");
 		}
-		HashSet<string> allowedSelectors = schema.Fields.Select((WebhookPayloadField f) => f.Selector).ToHashSet(StringComparer.Ordinal);
+		HashSet<string> allowedSelectors = schema.Fields.Select(f => f.Selector).ToHashSet(StringComparer.Ordinal);
 		return (JsonObject)RenderNode(rootTemplate, canonical, allowedSelectors);
 	}
 
@@ -92,7 +92,7 @@ public static class WebhookPayloadTemplateRenderer
 		{
 			// A payload that is blank, exactly "{}", JSON null or unparsable becomes an empty data
 			// object, so selectors into data resolve to null instead of throwing.
-			dataNode = ((!string.IsNullOrWhiteSpace(payloadJson) && !(payloadJson == "{}")) ? (JsonNode.Parse(payloadJson) ?? new JsonObject()) : new JsonObject());
+			dataNode = !string.IsNullOrWhiteSpace(payloadJson) && payloadJson != "{}" ? JsonNode.Parse(payloadJson) ?? new JsonObject() : new JsonObject();
 		}
 		catch (JsonException)
 		{
@@ -178,23 +178,21 @@ public static class WebhookPayloadTemplateRenderer
 		{
 		case JsonObject obj:
 		{
-			JsonObject result3 = new JsonObject();
+			JsonObject result = new JsonObject();
 			foreach (KeyValuePair<string, JsonNode> item in obj)
 			{
-				result3[item.Key] = RenderNode(item.Value, canonical, allowedSelectors)?.DeepClone();
+				result[item.Key] = RenderNode(item.Value, canonical, allowedSelectors)?.DeepClone();
 			}
-			return result3;
+			return result;
 		}
 		case JsonArray arr:
 		{
-			JsonArray result2 = new JsonArray();
+			JsonArray result = new JsonArray();
+			foreach (JsonNode item in arr)
 			{
-				foreach (JsonNode item in arr)
-				{
-					result2.Add(RenderNode(item, canonical, allowedSelectors)?.DeepClone());
-				}
-				return result2;
+				result.Add(RenderNode(item, canonical, allowedSelectors)?.DeepClone());
 			}
+			return result;
 		}
 		case JsonValue val:
 			{
@@ -208,7 +206,7 @@ public static class WebhookPayloadTemplateRenderer
 					}
 					// An allowlisted selector that finds nothing in the event renders as JSON
 					// null, so the key stays in the output.
-					return ResolveSelector(canonical, text)?.DeepClone() ?? JsonValue.Create<string>((string)null);
+					return ResolveSelector(canonical, text)?.DeepClone() ?? JsonValue.Create<string>(null);
 				}
 				break;
 			}
@@ -232,8 +230,7 @@ public static class WebhookPayloadTemplateRenderer
 		}
 		string[] parts = selector[2..].Split('.', StringSplitOptions.RemoveEmptyEntries);
 		JsonNode current = canonical;
-		string[] array = parts;
-		foreach (string part in array)
+		foreach (string part in parts)
 		{
 			// A missing property or a step into a non-object ends the walk with null.
 			if (current is not JsonObject obj || !obj.TryGetPropertyValue(part, out current))
@@ -269,14 +266,12 @@ public static class WebhookPayloadTemplateRenderer
 				}
 				else
 				{
-					JsonArray result2 = NormalizeArray(arr);
-					node = result2;
+					node = NormalizeArray(arr);
 				}
 			}
 			else
 			{
-				JsonObject result2 = NormalizeObjectKeys(obj);
-				node = result2;
+				node = NormalizeObjectKeys(obj);
 			}
 			// Two source keys that differ only in first-letter case map to one key; the later one
 			// wins.
